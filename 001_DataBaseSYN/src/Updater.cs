@@ -115,7 +115,7 @@ namespace DataBaseSYN
                     {
                         Directory.CreateDirectory(path);
                     }
-                    string baseFull = Path.GetFullPath(path).TrimEnd('\\', '/') + "\\";
+                    string baseFull = Path.GetFullPath(path).TrimEnd('\\', '/') + Path.DirectorySeparatorChar;
                     string fileFull = Path.GetFullPath(filename);
                     if (!fileFull.StartsWith(baseFull, StringComparison.OrdinalIgnoreCase))
                     {

@@ -1,6 +1,6 @@
 // Stand-in for the Aliyun OSS SDK and the OSS server, with only what DataBaseSYN calls.
 // A bucket is the folder <current directory>/<endpoint>/<bucket>; an object is the file named by its key
-// under it (a key's "/" separates folders).
+// under it, with "%", "/" and "\" in the key written as %25, %2F and %5C so that any key is one file.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -27,12 +27,17 @@ namespace Aliyun.OSS
             return folder;
         }
 
+        private static string FileName(string key)
+        {
+            return key.Replace("%", "%25").Replace("/", "%2F").Replace("\\", "%5C");
+        }
+
         public ObjectListing ListObjects(ListObjectsRequest request)
         {
             string folder = Bucket(request.BucketName);
             string marker = request.Marker ?? "";
-            List<string> keys = Directory.GetFiles(folder, "*", SearchOption.AllDirectories)
-                .Select(file => file.Substring(folder.Length + 1).Replace(Path.DirectorySeparatorChar, '/'))
+            List<string> keys = Directory.GetFiles(folder)
+                .Select(file => Path.GetFileName(file).Replace("%5C", "\\").Replace("%2F", "/").Replace("%25", "%"))
                 .Where(key => string.CompareOrdinal(key, marker) > 0)
                 .OrderBy(key => key, StringComparer.Ordinal)
                 .ToList();
@@ -41,7 +46,7 @@ namespace Aliyun.OSS
             {
                 foreach (string key in keys.Take(PageSize))
                 {
-                    byte[] hash = md5.ComputeHash(File.ReadAllBytes(Path.Combine(folder, key)));
+                    byte[] hash = md5.ComputeHash(File.ReadAllBytes(Path.Combine(folder, FileName(key))));
                     listing.ObjectSummaries.Add(new OssObjectSummary { Key = key, ETag = BitConverter.ToString(hash).Replace("-", "") });
                 }
             }
@@ -52,7 +57,7 @@ namespace Aliyun.OSS
 
         public OssObject GetObject(GetObjectRequest request)
         {
-            string file = Path.Combine(Bucket(request.BucketName), request.Key);
+            string file = Path.Combine(Bucket(request.BucketName), FileName(request.Key));
             if (!File.Exists(file))
                 throw new InvalidOperationException("NoSuchKey: " + request.Key);
             return new OssObject { Content = File.OpenRead(file) };
@@ -60,8 +65,7 @@ namespace Aliyun.OSS
 
         public void PutObject(PutObjectRequest request)
         {
-            string file = Path.Combine(Bucket(request.BucketName), request.Key);
-            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            string file = Path.Combine(Bucket(request.BucketName), FileName(request.Key));
             using (FileStream fs = File.Create(file))
                 request.Content.CopyTo(fs);
         }
