@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using Xunit;
 
@@ -13,6 +15,7 @@ namespace DataBaseSYN.Tests
     public abstract class Workspace : IDisposable
     {
         protected readonly string Folder = Path.Combine(Path.GetTempPath(), "DataBaseSYN.Tests", Guid.NewGuid().ToString("N"));
+        private readonly List<Process> started = new List<Process>();
 
         protected Workspace()
         {
@@ -20,8 +23,30 @@ namespace DataBaseSYN.Tests
             Environment.CurrentDirectory = Folder;
         }
 
+        /// <summary>
+        /// Runs a program beside the tests under mono in this folder and returns the first line it prints.
+        /// </summary>
+        protected string Start(string program, string arguments = "")
+        {
+            ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, program) + "\" " + arguments)
+            {
+                WorkingDirectory = Folder,
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                StandardOutputEncoding = System.Text.Encoding.UTF8,
+            };
+            Process process = Process.Start(info);
+            started.Add(process);
+            return process.StandardOutput.ReadLine();
+        }
+
         public void Dispose()
         {
+            foreach (Process process in started)
+            {
+                if (!process.HasExited) process.Kill();
+                process.WaitForExit();
+            }
             Environment.CurrentDirectory = Path.GetTempPath();
             Directory.Delete(Folder, true);
         }
