@@ -13,7 +13,7 @@ namespace DataBaseSYN
             keyInfo.DiskID_Local = DES.GetHardwareID();
             if (args.Length == 0 || !DES.GetInfo(int.Parse(args[0]), "info"))
                 DES.CheckValidity();
-            Console.OutputEncoding = System.Text.Encoding.UTF8;
+            Console.OutputEncoding = new System.Text.UTF8Encoding(false);
             Console.WriteLine(keyInfo.strDate);
         }
     }
