@@ -239,8 +239,12 @@ namespace SqlServer
                         return null;
                     }
                     MemoryStream text = new MemoryStream();
-                    for (pos += 8; (length = BitConverter.ToInt32(message, pos)) != 0; pos += length)
-                        text.Write(message, pos += 4, length);
+                    pos += 8;
+                    while ((length = BitConverter.ToInt32(message, pos)) != 0)
+                    {
+                        text.Write(message, pos + 4, length);
+                        pos += 4 + length;
+                    }
                     pos += 4;
                     return Encoding.Unicode.GetString(text.ToArray());
                 default:
