@@ -6,6 +6,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -196,7 +197,7 @@ namespace SqlServer
                 Error(reply, ex.Message);
                 return;
             }
-            Execute(db, statement, parameters.GetRange(Math.Min(2, parameters.Count), Math.Max(0, parameters.Count - 2)), reply);
+            Execute(db, statement, parameters.Skip(2).ToList(), reply);
         }
 
         /// <summary>
