@@ -144,7 +144,7 @@ namespace DataBaseSYN
             }
             catch (Exception ex)
             {
-                Log.Write("TargetSite: " + ex.TargetSite + "\r\n" + " Message: " + ex.Message);
+                Console.Error.WriteLine("TargetSite: " + ex.TargetSite + "\r\n" + " Message: " + ex.Message);
             }
         }
     }

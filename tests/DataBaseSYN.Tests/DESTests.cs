@@ -30,6 +30,23 @@ namespace DataBaseSYN.Tests
         }
 
         [Fact]
+        public void LogThatCannotBeOpenedIsReportedAndTheCallerGoesOn()
+        {
+            string log = AppDomain.CurrentDomain.BaseDirectory + "Log.txt";
+            File.Delete(log);
+            Directory.CreateDirectory(log);
+            StringWriter error = new StringWriter();
+            Console.SetError(error);
+            try { Log.Write("not written"); }
+            finally
+            {
+                Console.SetError(new StreamWriter(Console.OpenStandardError()) { AutoFlush = true });
+                Directory.Delete(log);
+            }
+            Assert.Contains("Message: ", error.ToString());
+        }
+
+        [Fact]
         public void LogFileIsUploadedUnderTheLicenceId()
         {
             Directory.CreateDirectory(Path.Combine(Folder, "oss-cn-hangzhou.aliyuncs.com", "our-log"));
