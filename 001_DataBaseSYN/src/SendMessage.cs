@@ -84,7 +84,7 @@ namespace DataBaseSYN
             if (Properties.Settings.Default.SYN == "云备份")
                 request.AddQueryParameters("TemplateParam", "{\"type\":\"" + Properties.Settings.Default.SYN + "\",\"target\":\"云盘文件夹 " + keyInfo.CustomerName + "\"}");
             else if (Properties.Settings.Default.SYN == "局域网")
-                request.AddQueryParameters("TemplateParam", "{\"type\":\"" + Properties.Settings.Default.SYN + "\",\"target\": \"" + Properties.Settings.Default.TargertIP + "\\" + Properties.Settings.Default.TargertFolder + "\"}");
+                request.AddQueryParameters("TemplateParam", "{\"type\":\"" + Properties.Settings.Default.SYN + "\",\"target\": \"" + Properties.Settings.Default.TargertIP + "\\\\" + Properties.Settings.Default.TargertFolder + "\"}");
             try
             {
                 CommonResponse response = client.GetCommonResponse(request);
