@@ -45,8 +45,9 @@ namespace DataBaseSYN
                         }
                         listMd5_Local.Add(returnStr.ToString());
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
+                        Log.Write("GetLoacalMd5: " + ex.TargetSite + "\r\n Message: " + ex.Message);
                     }
                 }
             }
