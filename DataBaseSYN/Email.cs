@@ -76,12 +76,12 @@ namespace DataBaseSYN
         {
             try
             {
-                string consigneeEmail = keyInfo.CustomerEmail;
-                string consigneeName = keyInfo.CustomerName;
+                string customerEmail = keyInfo.CustomerEmail;
+                string customerName = keyInfo.CustomerName;
 
                 PostModel model = new PostModel();
                 model.Type = "SendEmail";
-                model.FValue = title + ";" + consigneeEmail + ";" + consigneeName;
+                model.FValue = title + ";" + customerEmail + ";" + customerName;
                 model.FValue2 = SendContent;
                 model = (PostModel)Client.Post(model);
                 if (!string.IsNullOrEmpty(model.Error))

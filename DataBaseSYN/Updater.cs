@@ -15,7 +15,7 @@ namespace DataBaseSYN
         private static List<string> listMd5_Local = null;
         private static List<string> listUpdate = null;
         //获取本地文件Md5
-        private static void GetLoacalMd5(string path)
+        private static void GetLocalMd5(string path)
         {
             listMd5_Local = new List<string>();
             try
@@ -26,18 +26,18 @@ namespace DataBaseSYN
                 {
                     try
                     {
-                        FileStream pResult;
+                        FileStream stream;
                         //程序本身
                         if (file.Name == "DataBaseSYN.exe")
-                            pResult = System.Reflection.Assembly.GetExecutingAssembly().GetFile("DataBaseSYN.exe");
+                            stream = System.Reflection.Assembly.GetExecutingAssembly().GetFile("DataBaseSYN.exe");
                         else if (file.Name == "Model.dll")
-                            pResult = new FileStream(file.FullName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+                            stream = new FileStream(file.FullName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
                         else
-                            pResult = new FileStream(file.FullName, FileMode.Open);
+                            stream = new FileStream(file.FullName, FileMode.Open);
                         System.Security.Cryptography.MD5 md5 = new MD5CryptoServiceProvider();
                         byte[] resultByteArray;
-                        resultByteArray = md5.ComputeHash(pResult);
-                        pResult.Close();
+                        resultByteArray = md5.ComputeHash(stream);
+                        stream.Close();
                         StringBuilder returnStr = new StringBuilder();
                         for (int k = 0; k < resultByteArray.Length; ++k)
                         {
@@ -47,19 +47,19 @@ namespace DataBaseSYN
                     }
                     catch (Exception ex)
                     {
-                        Log.Write("GetLoacalMd5: " + ex.TargetSite + "\r\n Message: " + ex.Message);
+                        Log.Write("GetLocalMd5: " + ex.TargetSite + "\r\n Message: " + ex.Message);
                     }
                 }
             }
             catch (Exception ex)
             {
-                Log.Write("GetLoacalMd5: " + ex.TargetSite + "\r\n Message: " + ex.Message);
+                Log.Write("GetLocalMd5: " + ex.TargetSite + "\r\n Message: " + ex.Message);
             }
         }
         //比对服务器文件Md5
         public static bool CheckMd5_Aliyun(string pathLocal, string bucketName)
         {
-            GetLoacalMd5(pathLocal);
+            GetLocalMd5(pathLocal);
             listUpdate = new List<string>();
             string endpoint = "oss-cn-hangzhou.aliyuncs.com";
             string accessKeyId = "<ACCESS_KEY_ID>";
@@ -101,7 +101,7 @@ namespace DataBaseSYN
         {
             if (listUpdate.Count == 0)
                 return false;
-            bool bSucess = true;
+            bool bSuccess = true;
             try
             {
                 string endpoint = "oss-cn-hangzhou.aliyuncs.com";
@@ -121,7 +121,7 @@ namespace DataBaseSYN
                     if (!fileFull.StartsWith(baseFull, StringComparison.OrdinalIgnoreCase))
                     {
                         Log.Write("DownloadListUpdate: skipped object outside of update folder: " + str);
-                        bSucess = false;
+                        bSuccess = false;
                         continue;
                     }
                     filename = fileFull;
@@ -142,7 +142,7 @@ namespace DataBaseSYN
                         }
                     }
                 }
-                return bSucess;
+                return bSuccess;
             }
             catch (Exception ex)
             {
