@@ -584,10 +584,9 @@ namespace DataBaseSYN
 
                 string bucketName = "our-log";
                 string objectName = keyInfo.DataBaseSYNID + "-Log.txt";
-                string localFilename = logFile;
                 // 待上传的本地文件路径，例如"D:\\localpath\\examplefile.txt"。
 
-                using (var fs = File.Open(localFilename, FileMode.Open))
+                using (var fs = File.Open(logFile, FileMode.Open))
                 {
                     var putObjectRequest = new PutObjectRequest(bucketName, objectName, fs);
                     client.PutObject(putObjectRequest);

@@ -35,8 +35,7 @@ namespace DataBaseSYN
                         else
                             stream = new FileStream(file.FullName, FileMode.Open);
                         System.Security.Cryptography.MD5 md5 = new MD5CryptoServiceProvider();
-                        byte[] resultByteArray;
-                        resultByteArray = md5.ComputeHash(stream);
+                        byte[] resultByteArray = md5.ComputeHash(stream);
                         stream.Close();
                         StringBuilder returnStr = new StringBuilder();
                         for (int k = 0; k < resultByteArray.Length; ++k)
@@ -108,10 +107,9 @@ namespace DataBaseSYN
                 string accessKeyId = "<ACCESS_KEY_ID>";
                 string accessKeySecret = "<ACCESS_KEY_SECRET>";
 
-                foreach (string str in listUpdate)
+                foreach (string objectName in listUpdate)
                 {
-                    var objectName = str;
-                    var filename = path + "\\" + str;
+                    var filename = path + "\\" + objectName;
                     if (!Directory.Exists(path))
                     {
                         Directory.CreateDirectory(path);
@@ -120,7 +118,7 @@ namespace DataBaseSYN
                     string fileFull = Path.GetFullPath(filename);
                     if (!fileFull.StartsWith(baseFull, StringComparison.OrdinalIgnoreCase))
                     {
-                        Log.Write("DownloadListUpdate: skipped object outside of update folder: " + str);
+                        Log.Write("DownloadListUpdate: skipped object outside of update folder: " + objectName);
                         bSuccess = false;
                         continue;
                     }
