@@ -138,9 +138,9 @@ namespace DataBaseSYN
                     {
                         cmd.CommandText = sqlStr;
                         SqlDataAdapter adapter = new SqlDataAdapter(cmd);
-                        DataTable ds = new DataTable();
-                        adapter.Fill(ds);
-                        return ds;
+                        DataTable table = new DataTable();
+                        adapter.Fill(table);
+                        return table;
                     }
                 }
             }
@@ -162,9 +162,9 @@ namespace DataBaseSYN
                         cmd.CommandText = sqlStr;
                         cmd.Parameters.AddRange(parameters);
                         SqlDataAdapter adapter = new SqlDataAdapter(cmd);
-                        DataTable ds = new DataTable();
-                        adapter.Fill(ds);
-                        return ds;
+                        DataTable table = new DataTable();
+                        adapter.Fill(table);
+                        return table;
                     }
                 }
             }
